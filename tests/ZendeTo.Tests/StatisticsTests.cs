@@ -53,7 +53,7 @@ namespace ZendeTo.Tests
             SaveEvents(saved);
             var sender = new ProductAnalyticsSender(new EnvironmentProvider(), new Slicer());
 
-            new FunnelEventsLogProcessor(sender, new NoFailures(), new FileSystem()).HandleServiceStarted();
+            new FunnelEventsLogProcessor(sender, new CommandWatcher(), new FileSystem()).HandleServiceStarted();
 
             var sent = JArray.Parse(Backend.Take(1).Single().Body);
             Assert.Equal(saved, sent.Take(2), JToken.EqualityComparer);
@@ -78,7 +78,7 @@ namespace ZendeTo.Tests
             }
             var sender = new RecordingSender();
 
-            new FunnelEventsLogProcessor(sender, new NoFailures(), new FileSystem()).HandleServiceStarted();
+            new FunnelEventsLogProcessor(sender, new CommandWatcher(), new FileSystem()).HandleServiceStarted();
 
             Assert.Empty(sender.Sent);
             Assert.False(File.Exists(EventsFile));
@@ -114,11 +114,6 @@ namespace ZendeTo.Tests
                 "ProgramVersion=1.2&launch_state=Finish",
                 "ProgramVersion=1.2&launch_state=Fail"
             }, requester.Sent);
-        }
-
-        private class NoFailures : IProductFailObserver
-        {
-            public event EventHandler ProcessFailed { add { } remove { } }
         }
 
         private class RecordingSender : IProductAnalyticsSender
