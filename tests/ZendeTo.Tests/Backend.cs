@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Threading;
@@ -18,6 +17,8 @@ namespace ZendeTo.Tests
     public static class Backend
     {
         public const string Proxy = "http://127.0.0.1:47810";
+        public const string EventsUrl = "http://staging-analytics.example/api/v1/events";
+        public const string LifetimeUrl = "http://staging-analytics.example/api/v1/lifetime";
         private static readonly HttpListener Listener = new HttpListener();
         private static readonly BlockingCollection<Request> Requests = new BlockingCollection<Request>();
 
@@ -38,22 +39,27 @@ namespace ZendeTo.Tests
         /// <summary>
         /// Drops what earlier tests left.
         /// </summary>
-        public static void Clear() => Take(int.MaxValue, TimeSpan.Zero);
-
-        /// <summary>
-        /// Waits for count requests, fewer when no more come within the wait.
-        /// </summary>
-        public static List<Request> Take(int count, TimeSpan wait)
+        public static void Clear()
         {
-            var taken = new List<Request>();
-            while (taken.Count < count && Requests.TryTake(out var request, wait))
+            while (Requests.TryTake(out _))
             {
-                taken.Add(request);
             }
-            return taken;
         }
 
-        public static List<Request> Take(int count) => Take(count, TimeSpan.FromSeconds(10));
+        /// <summary>
+        /// The next request to url, passing over others, or null when none comes within the wait.
+        /// </summary>
+        public static Request Take(string url, double seconds = 10)
+        {
+            while (Requests.TryTake(out var request, TimeSpan.FromSeconds(seconds)))
+            {
+                if (request.Url == url)
+                {
+                    return request;
+                }
+            }
+            return null;
+        }
 
         private static void Serve()
         {

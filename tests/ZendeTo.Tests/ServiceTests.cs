@@ -6,6 +6,7 @@ using System.ServiceModel;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using ZendeTo.Common;
+using ZendeTo.Statistics;
 using static ZendeTo.Tests.StatisticsTests;
 
 namespace ZendeTo.Tests
@@ -15,13 +16,22 @@ namespace ZendeTo.Tests
     /// </summary>
     public sealed class ServiceTests : IDisposable
     {
+        private const int NoProcess = int.MaxValue;
         private readonly Process _service;
         private readonly Process _product = Process.Start("sleep", "60");
+        private readonly JObject[] _saved = { SavedEvent("Opened", 5), SavedEvent("Converted", 9) };
 
         public ServiceTests()
         {
             Backend.Clear();
-            SaveEvents(SavedEvent("Opened", 5));
+            _saved[1]["UserId"] = "last user";
+            SaveEvents(_saved);
+            _service = StartService();
+            Assert.StartsWith("Listening", _service.StandardOutput.ReadLine());
+        }
+
+        private static Process StartService()
+        {
             var start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZendeTo.exe"))
             {
                 UseShellExecute = false,
@@ -29,28 +39,29 @@ namespace ZendeTo.Tests
                 RedirectStandardOutput = true
             };
             start.EnvironmentVariables["http_proxy"] = Backend.Proxy;
-            _service = Process.Start(start);
-            Assert.StartsWith("Listening", _service.StandardOutput.ReadLine());
+            return Process.Start(start);
         }
-
-        private const int NoProcess = int.MaxValue;
 
         private static ICommandWatcher Connect() => new ChannelFactory<ICommandWatcher>(new NetTcpBinding(),
             Program.CommandWatcherAddress).CreateChannel();
 
-        private static string ClosingEventName() => (string)JArray.Parse(Backend.Take(1).Single().Body).Last["Name"];
+        private static string ClosingEventName() => (string)JArray.Parse(Backend.Take(Backend.EventsUrl).Body).Last["Name"];
 
         [Fact]
-        public void StartSendsTheLeftoverEventsFileAndDeletesIt()
+        public void StartSendsTheLeftoverEventsWithAHostDownEventOnceAndDeletesTheFile()
         {
-            Assert.Equal("Host Down", ClosingEventName());
+            var sent = JArray.Parse(Backend.Take(Backend.EventsUrl).Body);
+
+            var closing = new FunnelEvent("last user", "session", "app", "Host Down", "", 10, 1, null);
+            Assert.Equal(_saved.Append(JObject.FromObject(closing)), sent, JToken.EqualityComparer);
             Assert.False(File.Exists(EventsFile));
+            Assert.Null(Backend.Take(Backend.EventsUrl, 1));
         }
 
         [Fact]
         public void TerminationSendsTheSavedEventsBeforeProcessExitReturns()
         {
-            Backend.Take(1);
+            ClosingEventName();
             SaveEvents(SavedEvent("Opened", 5));
             var watcher = Connect();
             watcher.ProcessStart(_product.Id, "app");
@@ -64,7 +75,7 @@ namespace ZendeTo.Tests
         [Fact]
         public void AWatchedProcessThatEndsWithoutProcessExitHasTheSavedEventsSent()
         {
-            Backend.Take(1);
+            ClosingEventName();
             SaveEvents(SavedEvent("Opened", 5));
             var watcher = Connect();
             watcher.ProcessStart(_product.Id, "app");
@@ -79,7 +90,7 @@ namespace ZendeTo.Tests
         [Fact]
         public void NothingIsSentForANormalExitAnUnknownProcessOrAnExitWithoutStart()
         {
-            Backend.Take(1);
+            ClosingEventName();
             SaveEvents(SavedEvent("Opened", 5));
             var watcher = Connect();
             watcher.ProcessStart(NoProcess, "app");
@@ -89,8 +100,21 @@ namespace ZendeTo.Tests
             watcher.ProcessExit(_product.Id, false);
             _product.Kill();
 
-            Assert.Empty(Backend.Take(1, TimeSpan.FromSeconds(1)));
+            Assert.Null(Backend.Take(Backend.EventsUrl, 1));
             Assert.True(File.Exists(EventsFile));
+        }
+
+        [Fact]
+        public void ReportsStartFinishAndFailWhenThePortIsTaken()
+        {
+            var second = StartService();
+            Assert.Null(second.StandardOutput.ReadLine());
+            second.WaitForExit();
+            Dispose();
+
+            var version = "ProgramVersion=" + typeof(Program).Assembly.GetName().Version + "&launch_state=";
+            Assert.Equal(new[] { version + "Start", version + "Start", version + "Fail", version + "Finish" },
+                new[] { 0, 1, 2, 3 }.Select(_ => Backend.Take(Backend.LifetimeUrl).Body));
         }
 
         public void Dispose()
@@ -99,8 +123,11 @@ namespace ZendeTo.Tests
             {
                 _product.Kill();
             }
-            _service.StandardInput.WriteLine();
-            _service.WaitForExit();
+            if (!_service.HasExited)
+            {
+                _service.StandardInput.WriteLine();
+                _service.WaitForExit();
+            }
         }
     }
 }

@@ -17,12 +17,10 @@ namespace ZendeTo.Tests
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
             "Dravoto", "DravotoVideoConverter", "funnel_events.log");
 
-        public static string[] SaveEvents(params JObject[] events)
+        public static void SaveEvents(params JObject[] events)
         {
-            var lines = events.Select(e => Convert.ToBase64String(Encoding.UTF8.GetBytes(e.ToString()))).ToArray();
             Directory.CreateDirectory(Path.GetDirectoryName(EventsFile));
-            File.WriteAllLines(EventsFile, lines);
-            return lines;
+            File.WriteAllLines(EventsFile, events.Select(e => Convert.ToBase64String(Encoding.UTF8.GetBytes(e.ToString()))));
         }
 
         public static JObject SavedEvent(string name, long elapsedTime) => JObject.FromObject(
@@ -37,31 +35,11 @@ namespace ZendeTo.Tests
 
             new ProductAnalyticsSender(new EnvironmentProvider(), new Slicer()).SendEvents(events.ToList());
 
-            var batches = Backend.Take(3).OrderBy(r => (int)JArray.Parse(r.Body)[0]["n"]).ToList();
-            Assert.All(batches, r => Assert.Equal("http://staging-analytics.example/api/v1/events", r.Url));
-            Assert.Equal(new[] { 40, 40, 5 }, batches.Select(r => JArray.Parse(r.Body).Count));
-            Assert.Equal(Enumerable.Range(0, 85), batches.SelectMany(r => JArray.Parse(r.Body)).Select(e => (int)e["n"]));
-            Assert.Contains("\"empty\":null", batches[0].Body);
-        }
-
-        [Fact]
-        public void ServiceStartSendsTheSavedEventsWithAHostDownEventOnceAndDeletesTheFile()
-        {
-            Backend.Clear();
-            var saved = new[] { SavedEvent("Opened", 5), SavedEvent("Converted", 9) };
-            saved[1]["UserId"] = "last user";
-            SaveEvents(saved);
-            var sender = new ProductAnalyticsSender(new EnvironmentProvider(), new Slicer());
-
-            new FunnelEventsLogProcessor(sender, new CommandWatcher(), new FileSystem()).HandleServiceStarted();
-
-            var sent = JArray.Parse(Backend.Take(1).Single().Body);
-            Assert.Equal(saved, sent.Take(2), JToken.EqualityComparer);
-            var closing = JObject.FromObject(new FunnelEvent("last user", "session", "app", "Host Down", "", 10, 1, null));
-            Assert.Equal(closing, sent[2], JToken.EqualityComparer);
-            Assert.Equal(3, sent.Count);
-            Assert.False(File.Exists(EventsFile));
-            Assert.Empty(Backend.Take(1, TimeSpan.FromSeconds(1)));
+            var batches = Enumerable.Range(0, 3).Select(_ => Backend.Take(Backend.EventsUrl).Body)
+                .OrderBy(body => (int)JArray.Parse(body)[0]["n"]).ToList();
+            Assert.Equal(new[] { 40, 40, 5 }, batches.Select(body => JArray.Parse(body).Count));
+            Assert.Equal(Enumerable.Range(0, 85), batches.SelectMany(JArray.Parse).Select(e => (int)e["n"]));
+            Assert.Contains("\"empty\":null", batches[0]);
         }
 
         [Theory]
@@ -99,10 +77,10 @@ namespace ZendeTo.Tests
         }
 
         [Fact]
-        public void LifetimeReportsSendTheVersionAndTheLaunchState()
+        public void LifetimeReportsPostTheVersionAndTheLaunchStateEachWithItsOwnPairs()
         {
-            var requester = new RecordingRequester();
-            var sender = new LifetimeInfoSender(requester);
+            Backend.Clear();
+            var sender = new LifetimeInfoSender(new Requester(Backend.LifetimeUrl));
 
             sender.ProcessStart("1.2");
             sender.ProcessFinish("1.2");
@@ -113,7 +91,7 @@ namespace ZendeTo.Tests
                 "ProgramVersion=1.2&launch_state=Start",
                 "ProgramVersion=1.2&launch_state=Finish",
                 "ProgramVersion=1.2&launch_state=Fail"
-            }, requester.Sent);
+            }, Enumerable.Range(0, 3).Select(_ => Backend.Take(Backend.LifetimeUrl).Body));
         }
 
         private class RecordingSender : IProductAnalyticsSender
@@ -121,24 +99,6 @@ namespace ZendeTo.Tests
             public List<JObject> Sent = new List<JObject>();
 
             public void SendEvents(IEnumerable<JObject> events) => Sent.AddRange(events);
-        }
-
-        private class RecordingRequester : IRequester
-        {
-            private readonly List<string> _pairs = new List<string>();
-            public List<string> Sent = new List<string>();
-
-            public IRequester Add(string key, string value)
-            {
-                _pairs.Add(key + "=" + value);
-                return this;
-            }
-
-            public void Send()
-            {
-                Sent.Add(string.Join("&", _pairs));
-                _pairs.Clear();
-            }
         }
     }
 }
