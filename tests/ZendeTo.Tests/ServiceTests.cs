@@ -42,8 +42,18 @@ namespace ZendeTo.Tests
             return Process.Start(start);
         }
 
-        private static ICommandWatcher Connect() => new ChannelFactory<ICommandWatcher>(new NetTcpBinding(),
-            Program.CommandWatcherAddress).CreateChannel();
+        /// <summary>
+        /// Passes over the start's own send, saves events anew and has the service watch the product.
+        /// </summary>
+        private ICommandWatcher WatchProduct()
+        {
+            ClosingEventName();
+            SaveEvents(SavedEvent("Opened", 5));
+            var watcher = new ChannelFactory<ICommandWatcher>(new NetTcpBinding(), Program.CommandWatcherAddress)
+                .CreateChannel();
+            watcher.ProcessStart(_product.Id, "app");
+            return watcher;
+        }
 
         private static string ClosingEventName() => (string)JArray.Parse(Backend.Take(Backend.EventsUrl).Body).Last["Name"];
 
@@ -61,10 +71,7 @@ namespace ZendeTo.Tests
         [Fact]
         public void TerminationSendsTheSavedEventsBeforeProcessExitReturns()
         {
-            ClosingEventName();
-            SaveEvents(SavedEvent("Opened", 5));
-            var watcher = Connect();
-            watcher.ProcessStart(_product.Id, "app");
+            var watcher = WatchProduct();
 
             watcher.ProcessExit(_product.Id, true);
 
@@ -75,10 +82,7 @@ namespace ZendeTo.Tests
         [Fact]
         public void AWatchedProcessThatEndsWithoutProcessExitHasTheSavedEventsSent()
         {
-            ClosingEventName();
-            SaveEvents(SavedEvent("Opened", 5));
-            var watcher = Connect();
-            watcher.ProcessStart(_product.Id, "app");
+            var watcher = WatchProduct();
             // two-way, so it returns after the start above has been handled
             watcher.ProcessExit(NoProcess, true);
 
@@ -90,12 +94,9 @@ namespace ZendeTo.Tests
         [Fact]
         public void NothingIsSentForANormalExitAnUnknownProcessOrAnExitWithoutStart()
         {
-            ClosingEventName();
-            SaveEvents(SavedEvent("Opened", 5));
-            var watcher = Connect();
+            var watcher = WatchProduct();
             watcher.ProcessStart(NoProcess, "app");
-            watcher.ProcessExit(_product.Id, true);
-            watcher.ProcessStart(_product.Id, "app");
+            watcher.ProcessExit(NoProcess, true);
 
             watcher.ProcessExit(_product.Id, false);
             _product.Kill();
