@@ -80,9 +80,9 @@ namespace ZendeTo.Statistics
                 .Select(s => Encoding.UTF8.GetString(Convert.FromBase64String(s)));
         }
 
-        private FunnelEvent CreateFunnelEvent(string firstDecodedFunnelEvent, string eventName)
+        private FunnelEvent CreateFunnelEvent(string lastDecodedFunnelEvent, string eventName)
         {
-            var parsedEvent = JsonConvert.DeserializeObject<FunnelEvent>(firstDecodedFunnelEvent);
+            var parsedEvent = JsonConvert.DeserializeObject<FunnelEvent>(lastDecodedFunnelEvent);
 
             FunnelEvent result = FunnelEventBuilder.Create(parsedEvent.UserId, parsedEvent.SessionId, parsedEvent.Application)
                 .WithName(eventName)

@@ -36,10 +36,10 @@ namespace ZendeTo.Statistics
                 var jsonSerializerSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Include };
                 foreach (var eventsChunk in _slicer.Slice(events, EventsChunkSize))
                 {
-                    var serializeObject = JsonConvert.SerializeObject(eventsChunk, jsonSerializerSettings);
+                    var serializedEvents = JsonConvert.SerializeObject(eventsChunk, jsonSerializerSettings);
                     // The returned task is not awaited, so the loop does not wait for a response
                     // and failures of the request itself do not reach the catch below.
-                    _httpClient.PostAsync(_analyticsBackendUrl, new StringContent(serializeObject));
+                    _httpClient.PostAsync(_analyticsBackendUrl, new StringContent(serializedEvents));
                 }
             }
             catch (Exception)
