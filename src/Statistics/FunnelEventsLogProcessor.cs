@@ -84,13 +84,11 @@ namespace ZendeTo.Statistics
         {
             var parsedEvent = JsonConvert.DeserializeObject<FunnelEvent>(lastDecodedFunnelEvent);
 
-            FunnelEvent result = FunnelEventBuilder.Create(parsedEvent.UserId, parsedEvent.SessionId, parsedEvent.Application)
+            //no parameters so default parametersVersion will be used
+            return FunnelEventBuilder.Create(parsedEvent.UserId, parsedEvent.SessionId, parsedEvent.Application)
                 .WithName(eventName)
                 .WithLabel(string.Empty)
                 .WithElapsedTime(parsedEvent.ElapsedTime + 1);
-                //no parameters so default parametersVersion will be used
-
-            return result;
         }
 
         private string GetEventsFilePath() => System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dravoto", "DravotoVideoConverter", "funnel_events.log");
